@@ -2,6 +2,8 @@ using Android.Webkit;
 using Xamarin.Forms;
 using Xamarin.Forms.Platform.Android;
 
+[assembly: ExportRenderer(typeof(Xamarin.Forms.WebView), typeof(normeRio.Forms.Droid.WebViewRender))]
+
 namespace normeRio.Forms.Droid
 {
     [System.Obsolete("This class is obsolete since the HtmlWebViewSource has been removed. Save page to file and load from there.")]

@@ -4,6 +4,8 @@ using Android.Views.InputMethods;
 using System;
 using Xamarin.Forms;
 
+[assembly: Dependency(typeof(normeRio.Forms.Droid.KeyboardService))]
+
 namespace normeRio.Forms.Droid
 {
     /// <summary>
