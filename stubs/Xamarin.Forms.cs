@@ -127,8 +127,7 @@ namespace Xamarin.Forms
         public static Thickness Parse(string text)
         {
             var v = text.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-            return v.Length == 1 ? new Thickness { Left = v[0], Top = v[0], Right = v[0], Bottom = v[0] }
-                : new Thickness { Left = v[0], Top = v[1], Right = v[2], Bottom = v[3] };
+            return new Thickness { Left = v[0], Top = v[1], Right = v[2], Bottom = v[3] };
         }
     }
 
@@ -302,12 +301,8 @@ namespace Xamarin.Forms
 
     public enum TargetIdiom
     {
-        Unsupported,
         Phone,
-        Tablet,
-        Desktop,
         TV,
-        Watch,
     }
 
     public static class Device
@@ -329,8 +324,7 @@ namespace Xamarin.Forms.Xaml
 {
     public enum XamlCompilationOptions
     {
-        Skip = 1,
-        Compile = 2,
+        Compile,
     }
 
     [AttributeUsage(AttributeTargets.Assembly | AttributeTargets.Class | AttributeTargets.Module)]
