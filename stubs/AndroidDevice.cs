@@ -41,19 +41,19 @@ namespace StandIn
         {
             public Task PushModalAsync(Page page)
             {
-                Shown?.SendDisappearing();
-                Modals.Push(page);
+                shown?.SendDisappearing();
+                modals.Push(page);
                 Appear(page);
                 return Task.CompletedTask;
             }
 
             public Task<Page> PopModalAsync()
             {
-                var page = Modals.Pop();
-                Shown = null;
+                var page = modals.Pop();
+                shown = null;
                 page.SendDisappearing();
-                if (Shown == null)
-                    Appear(Modals.Count > 0 ? Modals.Peek() : app.MainPage);
+                if (shown == null)
+                    Appear(modals.Count > 0 ? modals.Peek() : app.MainPage);
                 return Task.FromResult(page);
             }
         }
@@ -65,8 +65,8 @@ namespace StandIn
         static bool running, keyboardShown;
         static Activity activity;
         static Application app;
-        static readonly Stack<Page> Modals = new Stack<Page>();
-        static Page Shown;
+        static readonly Stack<Page> modals = new Stack<Page>();
+        static Page shown;
 
         internal static TargetIdiom Idiom { get; private set; }
         internal static VisualElement Focused { get; private set; }
@@ -82,8 +82,9 @@ namespace StandIn
             screen = output;
             queue = new BlockingCollection<Action>();
             timers = new List<Timer>();
-            Modals.Clear();
-            Shown = null;
+            modals.Clear();
+            shown = null;
+            app = null;
             Focused = null;
             keyboardShown = false;
             Idiom = args.Contains("--tv") ? TargetIdiom.TV : TargetIdiom.Phone;
@@ -157,7 +158,7 @@ namespace StandIn
             activity.Window.DecorView.ViewTreeObserver.DispatchOnGlobalLayout();
         }
 
-        static Element Find(string name) => Elements(Shown).FirstOrDefault(e => e.Name == name);
+        static Element Find(string name) => Elements(shown).FirstOrDefault(e => e.Name == name);
 
         static IEnumerable<Element> Elements(Element element)
         {
@@ -179,14 +180,14 @@ namespace StandIn
 
         internal static void Back()
         {
-            if (!(Modals.Count > 0 ? Modals.Peek() : app.MainPage).SendBackButtonPressed())
+            if (!(modals.Count > 0 ? modals.Peek() : app.MainPage).SendBackButtonPressed())
             {
                 Print("[app ended]");
                 running = false;
             }
         }
 
-        internal static bool IsModal(Page page) => Modals.Contains(page);
+        internal static bool IsModal(Page page) => modals.Contains(page);
 
         internal static void Load(Application application)
         {
@@ -197,7 +198,7 @@ namespace StandIn
         // A page that opens is printed, a renderer made for each web view on it, then the page's OnAppearing runs.
         static void Appear(Page page)
         {
-            Shown = page;
+            shown = page;
             if (!Elements(page).Contains(Focused))
                 Focused = null;
             Print("[page " + page.GetType().Name + "]");
