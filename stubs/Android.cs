@@ -141,12 +141,9 @@ namespace Android.Views
     public enum Keycode
     {
         Back = 4,
-        DpadUp = 19,
         DpadDown = 20,
         DpadLeft = 21,
         DpadRight = 22,
-        DpadCenter = 23,
-        Enter = 66,
     }
 
     public class KeyEvent
