@@ -62,11 +62,20 @@ namespace normeRio.Tests
             using (var tablet = new Tablet(properties))
             {
                 var at = tablet.WaitFor("[webview] <p>Úloha 1</p>");
+                tablet.Send("back", "back");
+                at = tablet.WaitFor("[page MainPage]", at);
+                server.Pages["/slip/1"] = "<p>Úloha 1 změněná</p>";
+                at = tablet.WaitFor("[webview] <p>Úloha 1 změněná</p>", at);
                 tablet.Send("back");
                 at = tablet.WaitFor("[page Settings]", at);
                 tablet.WaitFor($"entry tbPort: {server.Port}", at);
-                tablet.Send("type tbIDulohy 2", "type tbInterval 2", "click btSave");
+                tablet.Send("type tbIDulohy 2", "hide", "type tbPort x", "click btSave");
+                at = tablet.WaitFor("[alert] Nastavení: Zadejte čísla do číselných polí [Znovu]", at);
+                tablet.Send("type tbPort " + server.Port, "type tbInterval 2", "click btSave");
                 tablet.WaitFor("[webview] <p>Úloha 2</p>", at);
+                var requests = server.Requests;
+                Thread.Sleep(4000);
+                Assert.InRange(server.Requests - requests, 1, 3);
                 Assert.Contains("\"ServerIDuloha\":2,\"ServerInterval\":2", (string)Xamarin.Forms.Application.Current.Properties["settings"]);
             }
             using (var tablet = new Tablet(properties))
@@ -81,8 +90,12 @@ namespace normeRio.Tests
         {
             using var tablet = new Tablet(Tablet.Store(server.Port, password: "1234"));
             tablet.WaitFor("[webview] <p>Úloha 1</p>");
+            tablet.Send("back", "back");
+            var at = tablet.WaitFor("[page MainPage]", tablet.WaitFor("[page Password]"));
+            server.Pages["/slip/1"] = "<p>Úloha 1 změněná</p>";
+            at = tablet.WaitFor("[webview] <p>Úloha 1 změněná</p>", at);
             tablet.Send("back");
-            var at = tablet.WaitFor("[page Password]");
+            at = tablet.WaitFor("[page Password]", at);
             tablet.Send("type tbPassword 4321", "click btPass");
             at = tablet.WaitFor("[alert] Heslo: Zadané heslo je nesprávné [Znovu]", at);
             Assert.DoesNotContain("[page Settings]", tablet.Text);

@@ -22,6 +22,7 @@ namespace normeRio.Tests
         readonly HttpListener listener = new HttpListener();
         public readonly ConcurrentDictionary<string, string> Pages = new ConcurrentDictionary<string, string>();
         public volatile bool Silent;
+        public int Requests;
         public readonly int Port;
 
         public PageServer()
@@ -43,6 +44,7 @@ namespace normeRio.Tests
             {
                 HttpListenerContext context;
                 try { context = listener.GetContext(); } catch (HttpListenerException) { return; }
+                Interlocked.Increment(ref Requests);
                 if (Silent)
                     continue;
                 if (!Pages.TryGetValue(context.Request.Url.AbsolutePath, out var html))

@@ -34,6 +34,7 @@ namespace normeRio.Forms
 
         bool tmrContinue;
         bool tmrErrContinue;
+        int tmrGeneration; // only the timers of the last StartTimer go on
         DateTime lastUpdate;
 
         public MainPage()
@@ -71,6 +72,8 @@ namespace normeRio.Forms
             else if (conf.Orientation == 2)
                 MessagingCenter.Send(this, "SetPortraitR");
 
+            if (!tmrContinue) // back from the password or settings page without saving
+                StartTimer(false);
         }
 
         protected override bool OnBackButtonPressed()
@@ -108,8 +111,9 @@ namespace normeRio.Forms
             tmrContinue = true;
             tmrErrContinue = true;
 
-            Device.StartTimer(TimeSpan.FromSeconds(conf.ServerInterval), DoRefresh);
-            Device.StartTimer(TimeSpan.FromSeconds(1), DoErrPage); 
+            var generation = ++tmrGeneration;
+            Device.StartTimer(TimeSpan.FromSeconds(conf.ServerInterval), () => generation == tmrGeneration && DoRefresh());
+            Device.StartTimer(TimeSpan.FromSeconds(1), () => generation == tmrGeneration && DoErrPage()); 
         }
 
         public void StopTimer()

@@ -80,12 +80,18 @@ namespace normeRio.Forms
 
         void Save()
         {
+            if (!int.TryParse(tbPort.Text, out int port) || !int.TryParse(tbIDulohy.Text, out int idUlohy) || !int.TryParse(tbInterval.Text, out int interval)
+                || !int.TryParse(tbIntervalErr.Text, out int intervalErr) || !int.TryParse(tbOrientation.Text, out int orientation))
+            {
+                DisplayAlert("Nastavení", "Zadejte čísla do číselných polí", "Znovu");
+                return;
+            }
             conf.ServerIP = tbIP.Text;
-            conf.ServerPort = int.Parse(tbPort.Text);
-            conf.ServerIDuloha = int.Parse(tbIDulohy.Text);
-            conf.ServerInterval = int.Parse(tbInterval.Text);
-            conf.ServerDelayErr = int.Parse(tbIntervalErr.Text);
-            conf.Orientation = int.Parse(tbOrientation.Text);
+            conf.ServerPort = port;
+            conf.ServerIDuloha = idUlohy;
+            conf.ServerInterval = interval;
+            conf.ServerDelayErr = intervalErr;
+            conf.Orientation = orientation;
             conf.SettingsPassword = tbHeslo.Text;
             conf.saveConf();
             parent.StartTimer(true);
