@@ -9,13 +9,13 @@ namespace normeRio.Forms
 {
     class StrStr
     {
-        public string str1;
-        public string str2;
+        public string baseUrl;
+        public string html;
 
-        public StrStr(string str1, string str2)
+        public StrStr(string baseUrl, string html)
         {
-            this.str1 = str1;
-            this.str2 = str2;
+            this.baseUrl = baseUrl;
+            this.html = html;
         }
 
         public StrStr()
@@ -159,8 +159,8 @@ namespace normeRio.Forms
         public async void Refresh()
         {
             var content = await HttpClientRefresh();
-            HTMLbaseUrl = content.str1;
-            HTMLnew = content.str2;
+            HTMLbaseUrl = content.baseUrl;
+            HTMLnew = content.html;
 
             if (HTMLnew != null && HTMLnew != "" && HTMLnew != HTMLold)
                 RefreshPage(HTMLbaseUrl, HTMLnew);
@@ -175,11 +175,10 @@ namespace normeRio.Forms
 
                 try
                 {
-                    content.str2 = await client.GetStringAsync(currentAddr);
+                    content.html = await client.GetStringAsync(currentAddr);
                     lastUpdate = DateTime.Now;
 
-                    var uri = new Uri(currentAddr);
-                    content.str1 = uri.GetLeftPart(UriPartial.Authority);
+                    content.baseUrl = new Uri(currentAddr).GetLeftPart(UriPartial.Authority);
                 }
                 catch (Exception)
                 {
